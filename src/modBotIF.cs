@@ -187,6 +187,23 @@ namespace GotATranslator
             return result;
         }
 
+        public static string ftnWaitForExpectedResponse(string strResponse, int intTimeOut, string strCommand)
+        {
+            string text = "";
+            DateTime dateTime = DateAndTime.Now.AddMilliseconds(intTimeOut);
+            do
+            {
+                text += ftnGetBotResponse((int)(dateTime - DateAndTime.Now).TotalMilliseconds);
+            }
+            while (DateTime.Compare(DateAndTime.Now, dateTime) <= 0 && Strings.InStr(text, strResponse) == 0);
+            if (Strings.InStr(text, strResponse) == 0)
+            {
+                MyProject.Forms.GotATranslatorClass.WriteComms(Color.Orange, Conversions.ToString(DateAndTime.Now) + " }}}}}}}}}}  WARNING: Bot Communication Timeout on " + strCommand + " while waiting for " + strResponse);
+            }
+
+            return text;
+        }
+
         public static string ftnBot_ComPortTransmit(string strCommand, string strResponse, int intTimeOut)
         {
             string text = "";

@@ -51,6 +51,33 @@ namespace GotATranslator.My
 				return defaultInstance;
 			}
 		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute(), global::System.Diagnostics.DebuggerNonUserCodeAttribute(), global::System.Configuration.DefaultSettingValueAttribute("192.168.10.192")]
+		public string Robot_IPAddress
+		{
+			get
+			{
+				return ((string)(this["Robot_IPAddress"]));
+			}
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute(), global::System.Diagnostics.DebuggerNonUserCodeAttribute(), global::System.Configuration.DefaultSettingValueAttribute("COM21")]
+		public string strComPort
+		{
+			get
+			{
+				return ((string)(this["strComPort"]));
+			}
+		}
+
+		[global::System.Configuration.ApplicationScopedSettingAttribute(), global::System.Diagnostics.DebuggerNonUserCodeAttribute(), global::System.Configuration.DefaultSettingValueAttribute("False")]
+		public bool boolComPort
+		{
+			get
+			{
+				return ((bool)(this["boolComPort"]));
+			}
+		}
 	}
 }
 namespace GotATranslator.My
