@@ -156,19 +156,15 @@ internal static class modGotABotIF
 
 						GotABotToMainIF(strMessage);
 
-						// This sends the reply held from before the wait below, not the
-						// translation of this command, because strMessageToGotABot is only
-						// replaced when GotABotParseAndRespond runs.
-						Send(handler, modGotABotIF.strMessageToGotABot);
-
 						// The receive thread blocks here until GotABotParseAndRespond sets
 						// evntCommandDone, so the translator must handle the command event or this
 						// callback never returns.
 						evntCommandDone.WaitOne();
-						// Setting and at once resetting the event releases the accept loop in
-						// Main, which then posts the next BeginAccept.
+						// The reply to this command, stored by GotABotParseAndRespond.
+						Send(handler, modGotABotIF.strMessageToGotABot);
+						// Setting the event releases the accept loop in Main, which resets it
+						// and then posts the next BeginAccept.
 						evntGotABotAllDone.Set();
-						evntGotABotAllDone.Reset();
 						evntCommandDone.Reset();
 
 						GotABot1SocketClass newGotABot1State = (GotABot1SocketClass)ar.AsyncState;
