@@ -80,8 +80,8 @@ internal static class modGotABotIF
 
 							if (modPublicDeclarations.boolShutDown == false)
 								GotABot1Socket.BeginAccept(new AsyncCallback(AcceptCallback), GotABot1Socket);
-							// Only one connection is accepted per pass; the loop waits for a
-							// completed command before accepting another.
+							// Only one connection is accepted per pass; the loop waits until it
+							// is accepted before accepting another.
 							evntGotABotAllDone.WaitOne();
 						} while (modPublicDeclarations.boolShutDown == false);
 
@@ -112,6 +112,9 @@ internal static class modGotABotIF
 		{
 			try
 			{
+				// Releases the accept loop in Main, which resets the event and posts the next
+				// BeginAccept.
+				evntGotABotAllDone.Set();
 				Socket listener = (Socket)ar.AsyncState;
 				Socket acceptSocket = listener.EndAccept(ar);
 				GotABot1SocketClass GotABot1State = default(GotABot1SocketClass);
@@ -162,9 +165,6 @@ internal static class modGotABotIF
 						evntCommandDone.WaitOne();
 						// The reply to this command, stored by GotABotParseAndRespond.
 						Send(handler, modGotABotIF.strMessageToGotABot);
-						// Setting the event releases the accept loop in Main, which resets it
-						// and then posts the next BeginAccept.
-						evntGotABotAllDone.Set();
 						evntCommandDone.Reset();
 
 						GotABot1SocketClass newGotABot1State = (GotABot1SocketClass)ar.AsyncState;

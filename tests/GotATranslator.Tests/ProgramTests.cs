@@ -182,6 +182,9 @@ namespace GotATranslator.Tests
 					Assert.Equal("OK GO 10\r\n", Exchange(client, "MOVE 10\r\n"));
 					Assert.Equal("OK STOP\r\n", Exchange(client, "STOP\r\n"));
 				}
+				// Control programs that connect and leave without a command.
+				for (int i = 0; i < 10; i++)
+					ControlProgram().Close();
 				using (TcpClient client = ControlProgram())
 					Assert.Equal("OK STOP\r\n", Exchange(client, "STOP\r\n"));
 				Assert.Equal(new[] { "GO 10", "STOP", "STOP" }, robot.Received);
