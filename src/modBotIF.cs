@@ -119,6 +119,7 @@ namespace GotATranslator
                 if (Bot_Socket != null)
                 {
                     Bot_Socket.Disconnect(reuseSocket);
+                    Bot_Socket.Close();
                     // Once disconnected, the Socket is replaced with a fresh one, so the next send
                     // goes through BotConnect on a new object and not the old handle.
                     Bot_Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);

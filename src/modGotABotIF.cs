@@ -46,6 +46,7 @@ internal static class modGotABotIF
 			
 			IPEndPoint localEndPoint = new IPEndPoint(ipAddress, modPublicDeclarations.GotABot_Port);
 			GotABot1Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			GotABot1Socket.Close();
 			if (Socket.OSSupportsIPv6)
 			{
 				ipAddress = IPAddress.IPv6Loopback;
@@ -87,7 +88,7 @@ internal static class modGotABotIF
 
 						if (modPublicDeclarations.boolShutDown == true)
 						{
-							if(Connected)
+							if(GotABot1Socket.Connected)
 							{
 								Connected = false;
 								GotABot1Socket.Disconnect(!modPublicDeclarations.boolShutDown);
@@ -184,6 +185,7 @@ internal static class modGotABotIF
 			catch (Exception ex)
 			{
 				Connected = false;
+				((GotABot1SocketClass)ar.AsyncState).workSocket.Close();
 			}
 		}
 		
