@@ -58,9 +58,8 @@ namespace GotATranslator
                 catch (Exception ex)
                 {
                     ProjectData.SetProjectError(ex);
-                    Exception ex2 = ex;
-                    Interaction.MsgBox(" ERROR: Socket Exception While Connecting: \r\n Error Message Received: " + ex2.Message + "\r\nPlease restart GotATranslator", MsgBoxStyle.Critical);
-                    MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, " SocketException While Connecting: .    Error Message Received: " + ex2.Message);
+                    Interaction.MsgBox(" ERROR: Socket Exception While Connecting: \r\n Error Message Received: " + ex.Message + "\r\nPlease restart GotATranslator", MsgBoxStyle.Critical);
+                    MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, " SocketException While Connecting: .    Error Message Received: " + ex.Message);
                     MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, Environment.StackTrace);
                     Application.DoEvents();
                     MyProject.Forms.GotATranslatorClass.subWait(1000);
@@ -102,8 +101,7 @@ namespace GotATranslator
             catch (SocketException ex)
             {
                 ProjectData.SetProjectError(ex);
-                SocketException ex2 = ex;
-                MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, " SocketException While Connecting.    Error Message Received: " + ex2.Message);
+                MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, " SocketException While Connecting.    Error Message Received: " + ex.Message);
                 MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, Environment.StackTrace);
                 Application.DoEvents();
                 BotDisconnect();
@@ -113,12 +111,11 @@ namespace GotATranslator
 
         public static void BotDisconnect()
         {
-            bool reuseSocket = true;
             try
             {
                 if (Bot_Socket != null)
                 {
-                    Bot_Socket.Disconnect(reuseSocket);
+                    Bot_Socket.Disconnect(reuseSocket: true);
                     Bot_Socket.Close();
                     // Once disconnected, the Socket is replaced with a fresh one, so the next send
                     // goes through BotConnect on a new object and not the old handle.
@@ -128,8 +125,7 @@ namespace GotATranslator
             catch (SocketException ex)
             {
                 ProjectData.SetProjectError(ex);
-                SocketException ex2 = ex;
-                MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, " SocketException on Disconnect.    Message Received: " + ex2.Message);
+                MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, " SocketException on Disconnect.    Message Received: " + ex.Message);
                 MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, Environment.StackTrace);
                 ProjectData.ClearProjectError();
             }
@@ -260,8 +256,7 @@ namespace GotATranslator
                 catch (Exception ex)
                 {
                     ProjectData.SetProjectError(ex);
-                    Exception ex2 = ex;
-                    MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, " ERROR: ComPort: .    Error Message Received: " + ex2.Message);
+                    MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, " ERROR: ComPort: .    Error Message Received: " + ex.Message);
                     MyProject.Forms.GotATranslatorClass.WriteComms(Color.Red, Environment.StackTrace);
                     Application.DoEvents();
                     CloseComPort();
