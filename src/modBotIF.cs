@@ -135,27 +135,25 @@ namespace GotATranslator
 
         public static string ftnGetBotResponse(int intTimeOut)
         {
-            int num = 0;
+            int intBytesRead = 0;
             byte[] buffer = new byte[256];
             string result = "";
             Application.DoEvents();
             // The deadline is fixed before the loop starts, so the wait can overrun by up to one
             // Poll interval (one second) past intTimeOut.
-            DateTime dateTime = DateAndTime.Now.AddMilliseconds(intTimeOut);
+            DateTime dateDeadline = DateAndTime.Now.AddMilliseconds(intTimeOut);
             if (Bot_Socket.Connected)
             {
-                DateTime dateTime2;
                 do
                 {
                     try
                     {
                         // Poll waits up to 1,000,000 microseconds, so each pass blocks the UI
                         // thread for at most one second between DoEvents calls.
-                        bool flag = Bot_Socket.Poll(1000000, SelectMode.SelectRead);
-                        if (flag)
+                        if (Bot_Socket.Poll(1000000, SelectMode.SelectRead))
                         {
-                            num = Bot_Socket.Receive(buffer, buffer.Length, SocketFlags.None);
-                            result += Encoding.ASCII.GetString(buffer, 0, num);
+                            intBytesRead = Bot_Socket.Receive(buffer, buffer.Length, SocketFlags.None);
+                            result += Encoding.ASCII.GetString(buffer, 0, intBytesRead);
                         }
                     }
                     catch (Exception ex)
@@ -170,9 +168,8 @@ namespace GotATranslator
                     }
 
                     Application.DoEvents();
-                    dateTime2 = DateAndTime.Now;
                 }
-                while (DateTime.Compare(dateTime2, dateTime) <= 0 && Strings.InStr(Strings.Right(result, 2), "\r\n") == 0);
+                while (DateTime.Compare(DateAndTime.Now, dateDeadline) <= 0 && Strings.InStr(Strings.Right(result, 2), "\r\n") == 0);
             }
             else
             {
@@ -187,12 +184,12 @@ namespace GotATranslator
         public static string ftnWaitForExpectedResponse(string strResponse, int intTimeOut, string strCommand)
         {
             string text = "";
-            DateTime dateTime = DateAndTime.Now.AddMilliseconds(intTimeOut);
+            DateTime dateDeadline = DateAndTime.Now.AddMilliseconds(intTimeOut);
             do
             {
-                text += ftnGetBotResponse((int)(dateTime - DateAndTime.Now).TotalMilliseconds);
+                text += ftnGetBotResponse((int)(dateDeadline - DateAndTime.Now).TotalMilliseconds);
             }
-            while (DateTime.Compare(DateAndTime.Now, dateTime) <= 0 && Strings.InStr(text, strResponse) == 0);
+            while (DateTime.Compare(DateAndTime.Now, dateDeadline) <= 0 && Strings.InStr(text, strResponse) == 0);
             if (Strings.InStr(text, strResponse) == 0)
             {
                 MyProject.Forms.GotATranslatorClass.WriteComms(Color.Orange, Conversions.ToString(DateAndTime.Now) + " }}}}}}}}}}  WARNING: Bot Communication Timeout on " + strCommand + " while waiting for " + strResponse);
@@ -218,30 +215,25 @@ namespace GotATranslator
                     ComPort.WriteLine(strCommand);
                     if (intTimeOut != 0)
                     {
-                        DateTime dateTime = DateAndTime.Now;
-                        DateTime dateTime2 = dateTime.AddMilliseconds(intTimeOut);
+                        DateTime dateDeadline = DateAndTime.Now.AddMilliseconds(intTimeOut);
                         if (ComPort.IsOpen)
                         {
-                            bool flag;
+                            // This path waits until strResponse appears anywhere in the
+                            // collected text, not for a line ending, so an empty strResponse
+                            // ends the loop after the first pass.
                             do
                             {
-                                flag = ComPort.BytesToRead > 0;
-                                if (flag)
+                                if (ComPort.BytesToRead > 0)
                                 {
                                     text += ComPort.ReadExisting();
                                 }
 
                                 Application.DoEvents();
-                                // This path waits until strResponse appears anywhere in the
-                                // collected text, not for a line ending, so an empty strResponse
-                                // ends the loop after the first pass.
-                                flag = DateTime.Compare(DateAndTime.Now, dateTime2) <= 0 && Strings.InStr(text, strResponse) == 0;
                             }
-                            while (flag);
+                            while (DateTime.Compare(DateAndTime.Now, dateDeadline) <= 0 && Strings.InStr(text, strResponse) == 0);
                             // A timeout is only logged; the partial text gathered so far is still
                             // returned to the caller.
-                            flag = DateTime.Compare(DateAndTime.Now, dateTime2) > 0;
-                            if (flag)
+                            if (DateTime.Compare(DateAndTime.Now, dateDeadline) > 0)
                             {
                                 MyProject.Forms.GotATranslatorClass.WriteComms(Color.Orange, Conversions.ToString(DateAndTime.Now) + " }}}}}}}}}}  WARNING: Bot Communication Timeout while waiting for " + strResponse);
                             }
@@ -269,11 +261,10 @@ namespace GotATranslator
 
         private static bool ftnOpenComPort()
         {
-            bool flag = false;
+            bool boolOpened = false;
             try
             {
-                bool isOpen = ComPort.IsOpen;
-                if (isOpen)
+                if (ComPort.IsOpen)
                 {
                     ComPort.Close();
                 }
@@ -286,25 +277,24 @@ namespace GotATranslator
                 ComPort.DiscardOutBuffer();
                 ComPort.ReadTimeout = 2000;
                 ComPort.WriteTimeout = 2000;
-                flag = ComPort.IsOpen;
+                boolOpened = ComPort.IsOpen;
             }
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
                 CloseComPort();
-                flag = false;
+                boolOpened = false;
                 ProjectData.ClearProjectError();
             }
 
             // If the open failed but a port object still reports open, it is closed, so no
             // half-set-up port is left for the next call.
-            bool isOpen2 = !flag & ComPort.IsOpen;
-            if (isOpen2)
+            if (!boolOpened & ComPort.IsOpen)
             {
                 CloseComPort();
             }
 
-            return flag;
+            return boolOpened;
         }
 
         private static void CloseComPort()
