@@ -17,7 +17,7 @@ internal static class modGotABotIF
 		/// Reads ask for at most BufferSize bytes, one fewer than the array holds.
 		/// </summary>
 		public const int BufferSize = 1024;
-		public byte[] byteReceiveBuffer = new byte[1025];
+		public byte[] byteReceiveBuffer = new byte[BufferSize + 1];
 		public StringBuilder sbReceivedData= new StringBuilder();
 	}
 
@@ -38,9 +38,7 @@ internal static class modGotABotIF
 		public void Main()
 		{
 			Socket GotABot1Socket;
-			byte[] bytes = new byte[1024];
-			IPHostEntry ipHostInfo = default(IPHostEntry);
-			ipHostInfo = Dns.GetHostEntry(Dns.GetHostName());
+			IPHostEntry ipHostInfo = Dns.GetHostEntry(Dns.GetHostName());
 			IPAddress ipAddress = IPAddress.Loopback;
 			modGotABotIF.strMessageToGotABot = "Listening";
 			
@@ -118,8 +116,7 @@ internal static class modGotABotIF
 				evntGotABotAllDone.Set();
 				Socket listener = (Socket)ar.AsyncState;
 				Socket acceptSocket = listener.EndAccept(ar);
-				GotABot1SocketClass GotABot1State = default(GotABot1SocketClass);
-				GotABot1State = new GotABot1SocketClass();
+				GotABot1SocketClass GotABot1State = new GotABot1SocketClass();
 				GotABot1State.workSocket = acceptSocket;
 
 				acceptSocket.BeginReceive(GotABot1State.byteReceiveBuffer, 0, GotABot1SocketClass.BufferSize, SocketFlags.None, new AsyncCallback(ReadCallback), GotABot1State);
@@ -141,7 +138,6 @@ internal static class modGotABotIF
 				GotABot1State = (GotABot1SocketClass)ar.AsyncState;
 				handler = GotABot1State.workSocket;
 
-				intBytesRead = 0;
 				intBytesRead = handler.EndReceive(ar);
 				// A zero-byte read means the peer closed the connection. No new receive is posted,
 				// so this connection ends here.
@@ -168,12 +164,10 @@ internal static class modGotABotIF
 						Send(handler, modGotABotIF.strMessageToGotABot);
 						evntCommandDone.Reset();
 
-						GotABot1SocketClass newGotABot1State = (GotABot1SocketClass)ar.AsyncState;
 						// The buffer is cleared so the next command on this connection starts
 						// empty. Any bytes after the CR LF in the same read are dropped.
 						GotABot1State.sbReceivedData = new StringBuilder("");
-						GotABot1State = null;
-						handler.BeginReceive(newGotABot1State.byteReceiveBuffer, 0, GotABot1SocketClass.BufferSize, SocketFlags.None, new AsyncCallback(ReadCallback), newGotABot1State);
+						handler.BeginReceive(GotABot1State.byteReceiveBuffer, 0, GotABot1SocketClass.BufferSize, SocketFlags.None, new AsyncCallback(ReadCallback), GotABot1State);
 
 					}
 					else
@@ -189,13 +183,13 @@ internal static class modGotABotIF
 			}
 		}
 		
-		private void Send(Socket GotABot1Socket, string strMessage)
+		private void Send(Socket handler, string strMessage)
 		{
 			var byteData = Encoding.ASCII.GetBytes(strMessage);
 
 			try
 			{
-				GotABot1Socket.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, new AsyncCallback(SendCallback), GotABot1Socket);
+				handler.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, new AsyncCallback(SendCallback), handler);
 			}
 			catch (Exception ex)
 			{
