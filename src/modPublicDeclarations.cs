@@ -11,7 +11,7 @@ public static class modPublicDeclarations
 	/// Local TCP port on which the companion control program connects.
 	/// </summary>
 	public static int GotABot_Port = 9000;
-	public static IPAddress Robot_IPAddress = IPAddress.Parse("192.168.10.192".Trim());
+	public static IPAddress Robot_IPAddress = IPAddress.Parse("192.168.10.192");
 	public static int Robot_Port = 9200;
 	public static string strComPort = "COM21";
 	public static bool boolComPort = false;
