@@ -76,8 +76,8 @@ namespace GotATranslator
 
 		public void subWait(int intMilliseconds)
 		{
-			DateTime dateTime = DateAndTime.Now.AddMilliseconds(intMilliseconds);
-			while (DateTime.Compare(DateAndTime.Now, dateTime) < 0)
+			DateTime dateDeadline = DateAndTime.Now.AddMilliseconds(intMilliseconds);
+			while (DateTime.Compare(DateAndTime.Now, dateDeadline) < 0)
 			{
 				Application.DoEvents();
 				Thread.Sleep(10);
